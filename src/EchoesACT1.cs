@@ -226,4 +226,75 @@ namespace JojoCards
             activeBombs.Clear();
         }
     }
+
+    /// <summary>
+    /// Asks its effect for a sound bomb where the projectile ended: once, and not when the effect
+    /// is gone.
+    /// </summary>
+    public class BombOnHit : MonoBehaviour
+    {
+        public EchoesEffect echoesEffect;
+        private bool hasSpawned;
+
+        private void OnDestroy()
+        {
+            if (hasSpawned || echoesEffect == null) return;
+            hasSpawned = true;
+            echoesEffect.SpawnBomb(transform.position);
+        }
+    }
+
+    /// <summary>
+    /// Goes off on the first living player other than its owner to step into its trigger: damage,
+    /// a push away from the bomb with some lift, and a stun. It is gone once lifetime has passed.
+    /// </summary>
+    public class BombBehavior : MonoBehaviour
+    {
+        public Player owner;
+        public float damage;
+        public float lifetime;
+        private float timer;
+        private bool hasExploded;
+        private float knockback = 3000f;
+        private float stunDuration = 1f;
+
+        void Update()
+        {
+            timer += Time.deltaTime;
+            if (timer >= lifetime)
+            {
+                UnityEngine.Object.Destroy(gameObject);
+            }
+        }
+
+        void OnTriggerEnter2D(Collider2D other)
+        {
+            if (hasExploded) return;
+
+            Player target = other.GetComponent<Player>();
+            if (target == null)
+            {
+                target = other.transform.root.GetComponent<Player>();
+            }
+            if (target == null || target == owner || target.data.dead) return;
+            hasExploded = true;
+
+            target.data.healthHandler.CallTakeDamage(damage * Vector2.up, transform.position, null, owner, true);
+
+            Vector2 push = ((Vector2)(target.transform.position - transform.position)).normalized + Vector2.up * 0.5f;
+            target.data.healthHandler.CallTakeForce(push.normalized * knockback, ForceMode2D.Impulse, false, true);
+
+            StunHandler stun = target.GetComponent<StunHandler>();
+            if (stun == null)
+            {
+                stun = target.GetComponentInChildren<StunHandler>();
+            }
+            if (stun != null)
+            {
+                stun.AddStun(stunDuration);
+            }
+
+            UnityEngine.Object.Destroy(gameObject);
+        }
+    }
 }

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnboundLib;
 using UnboundLib.Cards;
 using UnityEngine;
-using UnityEngine.UI;
-using ModdingUtils.AIMinion.Extensions;
 
 namespace JojoCards
 {

@@ -1,14 +1,11 @@
 using BepInEx;
-using BepInEx.Configuration;
 using System;
 using System.Collections.Generic;
 using UnboundLib;
 using UnboundLib.Cards;
 using UnboundLib.GameModes;
 using UnityEngine;
-using UnityEngine.UI;
 using System.Linq;
-using ModdingUtils.RoundsEffects;
 using TMPro;
 using System.IO;
 

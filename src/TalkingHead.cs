@@ -2,7 +2,6 @@ using UnboundLib;
 using UnboundLib.Cards;
 using UnityEngine;
 using TMPro;
-using UnityEngine.UI;
 
 namespace JojoCards
 {
