@@ -99,8 +99,9 @@ public class GunAmmo : MonoBehaviour
 }
 
 /// <summary>
-/// Hits the first living player other than its owner within reach, ends inside a solid collider
-/// that is no player's, and ends after 5 s. It moves only by its Rigidbody2D.
+/// Hits the first living player other than its owner within reach, ends once its centre is inside
+/// a solid collider that is no player's, and ends after 5 s, not counting the time it is held
+/// (kinematic). It moves only by its Rigidbody2D.
 /// </summary>
 public class ProjectileHit : MonoBehaviour
 {
@@ -112,7 +113,7 @@ public class ProjectileHit : MonoBehaviour
 
     private void Update()
     {
-        age += Time.deltaTime;
+        if (!GetComponent<Rigidbody2D>().isKinematic) age += Time.deltaTime;
         if (age > Lifetime)
         {
             Destroy(gameObject);
@@ -132,7 +133,7 @@ public class ProjectileHit : MonoBehaviour
             }
         }
 
-        foreach (RaycastHit2D hit in Physics2D.CircleCastAll(transform.position, radius, Vector2.zero))
+        foreach (RaycastHit2D hit in Physics2D.CircleCastAll(transform.position, 0f, Vector2.zero))
         {
             if (!hit.collider.isTrigger && hit.collider.transform.root.GetComponent<Player>() == null)
             {

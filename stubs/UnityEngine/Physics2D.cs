@@ -43,6 +43,9 @@ namespace UnityEngine
             Contains(center) || Vector2.Distance(ClosestPoint(center), center) <= radius;
 
         internal abstract bool Overlaps(Collider2D other);
+
+        /// <summary>How far a circle must move to leave this shape: zero when it is outside.</summary>
+        internal abstract Vector2 PushOut(Vector2 center, float radius);
     }
 
     public class CircleCollider2D : Collider2D
@@ -79,6 +82,14 @@ namespace UnityEngine
         }
 
         internal override bool Overlaps(Collider2D other) => other.Overlaps(WorldCenter, WorldRadius);
+
+        internal override Vector2 PushOut(Vector2 center, float radius)
+        {
+            Vector2 d = center - WorldCenter;
+            float depth = WorldRadius + radius - d.magnitude;
+            if (depth <= 0f) return Vector2.zero;
+            return (d == Vector2.zero ? Vector2.up : d.normalized) * depth;
+        }
     }
 
     public class BoxCollider2D : Collider2D
@@ -146,6 +157,21 @@ namespace UnityEngine
             Vector2 d = box.WorldCenter - WorldCenter;
             Vector2 h = HalfSize + box.HalfSize;
             return Math.Abs(d.x) <= h.x && Math.Abs(d.y) <= h.y;
+        }
+
+        internal override Vector2 PushOut(Vector2 center, float radius)
+        {
+            if (!Contains(center))
+            {
+                Vector2 away = center - ClosestPoint(center);
+                float depth = radius - away.magnitude;
+                return depth > 0f ? away.normalized * depth : Vector2.zero;
+            }
+            // A centre inside leaves by the nearest side.
+            Vector2 d = center - WorldCenter;
+            Vector2 h = HalfSize;
+            float x = h.x + radius - Math.Abs(d.x), y = h.y + radius - Math.Abs(d.y);
+            return x < y ? new Vector2(d.x < 0f ? -x : x, 0f) : new Vector2(0f, d.y < 0f ? -y : y);
         }
     }
 
@@ -222,8 +248,32 @@ namespace UnityEngine
                 body.velocity += gravity * body.gravityScale * dt;
                 body.transform.position += (Vector3)(body.velocity * dt);
                 if (body.angularVelocity != 0f) body.transform.Rotate(0f, 0f, body.angularVelocity * dt);
+                KeepOutOfSolids(body);
             }
             SendTriggers();
+        }
+
+        /// <summary>
+        /// A body whose own circle collider is solid is put back at the surface of each solid
+        /// collider that belongs to no moving body (ground, walls, a tree's trunk), and its velocity
+        /// into that surface drops to 0.
+        /// </summary>
+        private static void KeepOutOfSolids(Rigidbody2D body)
+        {
+            CircleCollider2D own = body.GetComponent<CircleCollider2D>();
+            if (own == null || !own.enabled || own.isTrigger) return;
+            foreach (Collider2D solid in Colliders())
+            {
+                if (solid.isTrigger) continue;
+                Rigidbody2D solidBody = solid.AttachedBody;
+                if (solidBody != null && !solidBody.isKinematic) continue;
+                Vector2 push = solid.PushOut(own.WorldCenter, own.WorldRadius);
+                if (push == Vector2.zero) continue;
+                body.transform.position += (Vector3)push;
+                Vector2 normal = push.normalized;
+                float into = Vector2.Dot(body.velocity, normal);
+                if (into < 0f) body.velocity -= normal * into;
+            }
         }
 
         private static void SendTriggers()

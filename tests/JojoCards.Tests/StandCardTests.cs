@@ -195,6 +195,10 @@ namespace JojoCards.Tests
             Assert.True(Shoot(one)); // fired during the stop
             Wait(0.5f);
             Assert.True(two.data.dead);
+
+            Wait(4f); // the held bullet flies on after the stop
+            Assert.Empty(Roots("Bullet"));
+            Assert.Equal(45f, one.data.health, 3);
         }
 
         [Fact]

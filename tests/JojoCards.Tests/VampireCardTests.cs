@@ -13,13 +13,14 @@ namespace JojoCards.Tests
             Pick(one, "Echoes ACT3");
             At(two, 0f, 1f);
             Stick(two, 1f);
-            Wait(0.25f);
+            Wait(1f);
 
             Assert.Equal(0.2f, two.data.stats.movementSpeed, 3);
-            // 0.2 * 10 units/s for the 14 frames after the stick is read.
-            Assert.InRange(two.transform.position.x, 0.4f, 0.55f);
+            // 0.2 * 10 units/s for the 59 frames after the stick is read.
+            Assert.InRange(two.transform.position.x, 1.9f, 2.05f);
             Assert.True(two.GetComponent<Rigidbody2D>().velocity.y <= -5f);
-            Assert.True(two.transform.position.y < 1f);
+            // Pushed down onto the ground, whose top is y = 0, and held there.
+            Assert.Equal(0.5f, two.transform.position.y, 3);
         }
 
         [Fact]
@@ -162,9 +163,6 @@ namespace JojoCards.Tests
         public void HamonBubblesChangesTheGunAndHitsAStoneMaskHolderFor50More()
         {
             Pick(one, "Hamon Bubbles");
-            // Up off the ground, which a restyled bubble (radius 0.3 * 2.2 * 2.2) would touch.
-            At(one, -5f, 3f);
-            At(two, 5f, 3f);
             Gun gun = one.data.weaponHandler.gun;
             Assert.Equal(1.25f, gun.damage, 3);
             Assert.Equal(0.4f, gun.projectileSpeed, 3);
