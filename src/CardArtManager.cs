@@ -24,6 +24,21 @@ namespace JojoCards
         public static GameObject HamonArt => hamonArt != null ? hamonArt : hamonArt = LoadCardArt("Hamon.png");
         public static GameObject StoneMaskArt => stoneMaskArt != null ? stoneMaskArt : stoneMaskArt = LoadCardArt("StoneMask.png");
 
+        /// <summary>
+        /// Destroys the sprites drawn on a visual and its children, and their textures, which the
+        /// engine keeps until they are destroyed; the shared art above is left alone.
+        /// </summary>
+        public static void DestroySprites(GameObject visual)
+        {
+            foreach (SpriteRenderer sr in visual.GetComponentsInChildren<SpriteRenderer>(true))
+            {
+                Sprite sprite = sr.sprite;
+                if (sprite == null || sprite == treeSprite || sprite == funFunFunSprite || sprite == funFunFunMark || sprite == novemberRainSprite) continue;
+                Object.Destroy(sprite.texture);
+                Object.Destroy(sprite);
+            }
+        }
+
         private static Sprite LoadSprite(string fileName, Vector2 pivot)
         {
             string path = Path.Combine(Path.GetDirectoryName(typeof(CardArtManager).Assembly.Location), fileName);

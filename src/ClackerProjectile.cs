@@ -257,6 +257,13 @@ namespace JojoCards
 			}
 		}
 
+		private void OnDestroy()
+		{
+			CardArtManager.DestroySprites(gameObject);
+			Destroy(string1.material);
+			Destroy(string2.material);
+		}
+
 		private void SpawnHitVisual(Vector3 position)
 		{
 			GameObject hit = new GameObject("ClackerHit");
@@ -351,6 +358,11 @@ namespace JojoCards
 			}
 		}
 
+		private void OnDestroy()
+		{
+			CardArtManager.DestroySprites(gameObject);
+		}
+
 		private Sprite CreateCircleSprite()
 		{
 			int size = 16;
@@ -431,6 +443,11 @@ namespace JojoCards
 			{
 				Destroy(gameObject);
 			}
+		}
+
+		private void OnDestroy()
+		{
+			CardArtManager.DestroySprites(gameObject);
 		}
 
 		private Sprite CreateRingSprite()

@@ -18,13 +18,13 @@ namespace JojoCards
         }
 
         /// <summary>
-        /// Sets ammo to 3 and block cdAdd to 0.5 rather than adding to them. It then attaches the
-        /// effect that handles bombs and reloading.
+        /// Sets ammo to 3 rather than adding to it, and adds 0.5 to block cdAdd. It then attaches
+        /// the effect that handles bombs and reloading.
         /// </summary>
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
             gun.ammo = 3;
-            block.cdAdd = 0.5f;
+            block.cdAdd += 0.5f;
             player.gameObject.AddComponent<EchoesEffect>();
         }
 
@@ -34,6 +34,7 @@ namespace JojoCards
         /// </summary>
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
+            block.cdAdd -= 0.5f;
             EchoesEffect effect = player.gameObject.GetComponent<EchoesEffect>();
             if (effect)
             {
@@ -265,6 +266,11 @@ namespace JojoCards
             {
                 UnityEngine.Object.Destroy(gameObject);
             }
+        }
+
+        void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
 
         void OnTriggerEnter2D(Collider2D other)

@@ -248,6 +248,7 @@ namespace JojoCards
 		RemoveAllVisuals();
 		if (auraVisual != null)
 		{
+			CardArtManager.DestroySprites(auraVisual);
 			Destroy(auraVisual);
 		}
 	}
@@ -282,7 +283,9 @@ namespace JojoCards
 			}
 			tex.Apply();
 
-			return Sprite.Create(tex, new Rect(0, 0, size, size), new Vector2(0.5f, 0.5f), 100f);
+			// size pixels per unit makes the sprite one unit across, so the aura's scale is its
+			// diameter.
+			return Sprite.Create(tex, new Rect(0, 0, size, size), new Vector2(0.5f, 0.5f), size);
 		}
 
 		private Sprite CreateRingSprite()
@@ -312,7 +315,7 @@ namespace JojoCards
 			}
 			tex.Apply();
 
-			return Sprite.Create(tex, new Rect(0, 0, size, size), new Vector2(0.5f, 0.5f), 100f);
+			return Sprite.Create(tex, new Rect(0, 0, size, size), new Vector2(0.5f, 0.5f), size);
 		}
 	}
 }

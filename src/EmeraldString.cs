@@ -192,6 +192,9 @@ namespace JojoCards
             {
                 FreezeUtility.UnfreezePlayer(frozenData);
             }
+            CardArtManager.DestroySprites(gameObject);
+            if (mainLine != null) UnityEngine.Object.Destroy(mainLine.material);
+            if (glowLine != null) UnityEngine.Object.Destroy(glowLine.material);
         }
 
         /// <summary>
@@ -307,6 +310,11 @@ namespace JojoCards
             {
                 UnityEngine.Object.Destroy(gameObject);
             }
+        }
+
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
     }
 }

@@ -15,17 +15,17 @@ namespace JojoCards
         }
 
         /// <summary>
-        /// Sets block cdAdd to 10 rather than adding to it, then attaches the effect that does the
-        /// control.
+        /// Adds 10 to block cdAdd, then attaches the effect that does the control.
         /// </summary>
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            block.cdAdd = 10f;
+            block.cdAdd += 10f;
             player.gameObject.AddComponent<FunFunFunEffect>();
         }
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
+            block.cdAdd -= 10f;
             FunFunFunEffect effect = player.gameObject.GetComponent<FunFunFunEffect>();
             if (effect)
             {
@@ -296,12 +296,14 @@ namespace JojoCards
             
             if (standVisual != null)
             {
+                CardArtManager.DestroySprites(standVisual);
                 UnityEngine.Object.Destroy(standVisual);
                 standVisual = null;
             }
             
             if (markVisual != null)
             {
+                CardArtManager.DestroySprites(markVisual);
                 UnityEngine.Object.Destroy(markVisual);
                 markVisual = null;
             }
@@ -539,6 +541,11 @@ namespace JojoCards
             {
                 UnityEngine.Object.Destroy(gameObject);
             }
+        }
+
+        void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
     }
 }

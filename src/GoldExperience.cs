@@ -19,12 +19,13 @@ namespace JojoCards
 
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            block.cdAdd = 3f;
+            block.cdAdd += 3f;
             player.gameObject.AddComponent<GoldExperienceEffect>();
         }
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
+            block.cdAdd -= 3f;
             GoldExperienceEffect effect = player.gameObject.GetComponent<GoldExperienceEffect>();
             if (effect)
             {

@@ -259,7 +259,10 @@ namespace JojoCards
         private void OnDestroy()
         {
             if (auraVisual != null)
+            {
+                CardArtManager.DestroySprites(auraVisual);
                 GameObject.Destroy(auraVisual);
+            }
         }
 
         /// <summary>
@@ -408,6 +411,11 @@ namespace JojoCards
                 Destroy(gameObject);
         }
 
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
+        }
+
         /// <summary>
         /// Same as the aura ring, but the band is 4 pixels wide.
         /// </summary>
@@ -483,6 +491,11 @@ namespace JojoCards
             // Destroying the root removes background and text together.
             if (timer >= duration)
                 Destroy(gameObject);
+        }
+
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
     }
 }

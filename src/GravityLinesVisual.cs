@@ -108,6 +108,7 @@ namespace JojoCards
 			{
 				if (line != null && line.gameObject != null)
 				{
+					Destroy(line.material);
 					Destroy(line.gameObject);
 				}
 			}

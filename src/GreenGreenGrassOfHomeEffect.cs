@@ -108,7 +108,11 @@ namespace JojoCards
 
         private void OnDestroy()
         {
-            if (auraVisual != null) Destroy(auraVisual);
+            if (auraVisual != null)
+            {
+                CardArtManager.DestroySprites(auraVisual);
+                Destroy(auraVisual);
+            }
         }
 
         /// <summary>

@@ -120,5 +120,10 @@ namespace JojoCards
             if (timer >= duration)
                 Destroy(gameObject);
         }
+
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
+        }
     }
 }

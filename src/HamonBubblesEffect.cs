@@ -32,8 +32,8 @@ namespace JojoCards
             {
                 if (projectile == null) return;
                 
-                // Scales the transform and its colliders, so the bubble's visuals and hit area
-                // both grow.
+                // Scales the transform, and with it the colliders, so the bubble's visuals and
+                // hit area both grow.
                 ScaleAll(projectile.transform, 2.2f);
                 
                 foreach (SpriteRenderer sr in projectile.GetComponentsInChildren<SpriteRenderer>())
@@ -58,14 +58,12 @@ namespace JojoCards
         }
 
         /// <summary>
-        /// Multiplies the transform scale and the sizes of every circle and box collider beneath
-        /// it.
+        /// Multiplies the transform scale. The circle and box colliders beneath it take that scale
+        /// already, so their own sizes stay.
         /// </summary>
         private void ScaleAll(Transform t, float multiplier)
         {
             t.localScale *= multiplier;
-            foreach (CircleCollider2D c in t.GetComponentsInChildren<CircleCollider2D>()) c.radius *= multiplier;
-            foreach (BoxCollider2D b in t.GetComponentsInChildren<BoxCollider2D>()) b.size *= multiplier;
         }
 
         private void OnDestroy()

@@ -92,6 +92,11 @@ namespace JojoCards
                 Destroy(gameObject);
         }
 
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
+        }
+
         /// <summary>
         /// White ring 3 pixels thick on a 64-pixel texture, tinted by the renderer colour.
         /// </summary>

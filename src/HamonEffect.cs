@@ -64,7 +64,11 @@ namespace JojoCards
             if (gun != null) gun.ShootPojectileAction -= OnShoot;
             // The aura is a child of the player, not of this component, so it has to be destroyed
             // explicitly or it would stay on the player.
-            if (auraVisual != null) Destroy(auraVisual);
+            if (auraVisual != null)
+            {
+                CardArtManager.DestroySprites(auraVisual);
+                Destroy(auraVisual);
+            }
         }
 
         private Sprite CreateCircleSprite()

@@ -89,6 +89,11 @@ namespace JojoCards
             }
         }
 
+        void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
+        }
+
         void SpawnHitVisual()
         {
             GameObject visual = new GameObject("RainHit");
@@ -168,6 +173,11 @@ namespace JojoCards
             if (timer >= duration)
                 UnityEngine.Object.Destroy(gameObject);
         }
+
+        void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
+        }
     }
 
     public class RainSplashVisual : MonoBehaviour
@@ -186,6 +196,11 @@ namespace JojoCards
             if (sr != null) sr.color = new Color(0.4f, 0.7f, 1f, 0.6f * (1f - t));
             if (timer >= duration)
                 UnityEngine.Object.Destroy(gameObject);
+        }
+
+        void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
     }
 
@@ -285,12 +300,13 @@ namespace JojoCards
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
             // Matches the +3s shown in the card's stats.
-            block.cdAdd = 3f;
+            block.cdAdd += 3f;
             player.gameObject.AddComponent<PurpleHazeEffect>();
         }
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
+            block.cdAdd -= 3f;
             PurpleHazeEffect effect = player.gameObject.GetComponent<PurpleHazeEffect>();
             // Destroying the effect runs its OnDestroy, which unsubscribes from BlockAction.
             if (effect) UnityEngine.Object.Destroy(effect);
@@ -465,6 +481,11 @@ namespace JojoCards
                 }
                 UnityEngine.Object.Destroy(gameObject);
             }
+        }
+
+        void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
 
         void ApplyPoison(Player target)
@@ -707,7 +728,11 @@ namespace JojoCards
             // the flag makes the second call a no-op.
             if (cleaned) return;
             cleaned = true;
-            if (poisonAura != null) UnityEngine.Object.Destroy(poisonAura);
+            if (poisonAura != null)
+            {
+                CardArtManager.DestroySprites(poisonAura);
+                UnityEngine.Object.Destroy(poisonAura);
+            }
             if (player != null)
             {
                 // No reference to the drips root is kept, so it is found by its name under the
@@ -782,6 +807,11 @@ namespace JojoCards
                 float alpha = Mathf.Lerp(0.6f, 0f, Mathf.InverseLerp(resetHeight, -1f, transform.localPosition.y));
                 sr.color = new Color(0.75f, 0.15f, 0.95f, alpha);
             }
+        }
+
+        void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
     }
 }

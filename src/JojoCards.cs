@@ -84,7 +84,7 @@ namespace JojoCards
 
             Bounds spriteBounds = treeSprite.sprite.bounds;
             float w = spriteBounds.size.x * currentScale;
-            float h = spriteBounds.size.y * currentScale;
+            float h = spriteBounds.size.y * currentScale * 1.5f;
 
             // Trunk height = bottom 60% of tree
             float trunkH = h * 0.6f;
@@ -168,6 +168,12 @@ namespace JojoCards
             // With 8 damage and a 0.25 s cooldown, one enemy in the zone takes at most 32 damage
             // per second.
             damageCooldowns[target] = damageCooldown;
+        }
+
+        void OnDestroy()
+        {
+            // Frees the fallback sprite; the shared tree art is skipped by the helper.
+            CardArtManager.DestroySprites(gameObject);
         }
 
         private Sprite CreateFallbackSprite()
@@ -498,6 +504,11 @@ namespace JojoCards
             vis.AddComponent<SnakeHitVisual>();
         }
 
+        void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
+        }
+
         private Sprite CreateSnakeHeadSprite()
         {
             int size = 32;
@@ -592,6 +603,11 @@ namespace JojoCards
                 spark.transform.localScale = Vector3.one * 0.15f * (1f - progress);
             }
             if (timer >= 0.3f) Destroy(gameObject);
+        }
+
+        void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
 
         private Sprite CreateCircleSprite()
@@ -738,7 +754,10 @@ namespace JojoCards
             cleaned = true;
 
             if (poisonAura != null)
+            {
+                CardArtManager.DestroySprites(poisonAura);
                 Destroy(poisonAura);
+            }
             if (player != null)
             {
                 // Find matches a direct child by name and returns the first one.
@@ -809,6 +828,11 @@ namespace JojoCards
                     Mathf.InverseLerp(resetHeight, -1f, transform.localPosition.y));
                 sr.color = new Color(0.1f, 0.7f, 0f, fade);
             }
+        }
+
+        void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
     }
 

@@ -20,14 +20,14 @@ namespace JojoCards
         {
             // A multiplier, so it compounds with other damage changes.
             gun.damage *= 0.8f;
-            block.cdAdd = 0.25f;
-            block.cdAdd = 4f;
+            block.cdAdd += 0.25f;
 
             player.gameObject.AddComponent<KillerQueenEffect>();
         }
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
+            block.cdAdd -= 0.25f;
             KillerQueenEffect effect = player.gameObject.GetComponent<KillerQueenEffect>();
             if (effect)
             {

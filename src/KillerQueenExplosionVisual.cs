@@ -74,6 +74,11 @@ namespace JojoCards
             }
         }
         
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
+        }
+        
         /// <summary>
         /// 64 px at 100 pixels per unit gives a 0.64-unit sprite with a 4 px band. At scale 7 the
         /// ring spans about 4.5 units. Each ring gets its own new texture.

@@ -212,6 +212,8 @@ namespace JojoCards
 
         private void OnDestroy()
         {
+            CardArtManager.DestroySprites(gameObject);
+            if (outlineRenderer != null) Destroy(outlineRenderer.material);
             foreach (SmokeParticle particle in smokeParticles)
             {
                 if (particle.obj != null)

@@ -18,13 +18,14 @@ namespace JojoCards
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
             // Matches the "+6s" Block Cooldown line in GetStats.
-            block.cdAdd = 6f;
+            block.cdAdd += 6f;
             
             player.gameObject.AddComponent<MandomEffect>();
         }
         
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
+            block.cdAdd -= 6f;
             MandomEffect effect = player.gameObject.GetComponent<MandomEffect>();
             if (effect != null)
             {
@@ -389,6 +390,11 @@ namespace JojoCards
                 Destroy(gameObject);
             }
         }
+        
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
+        }
     }
     
     /// <summary>
@@ -431,6 +437,11 @@ namespace JojoCards
             {
                 Destroy(gameObject);
             }
+        }
+        
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
     }
 }

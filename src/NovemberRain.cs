@@ -15,12 +15,13 @@ namespace JojoCards
         
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            block.cdAdd = 2f;
+            block.cdAdd += 2f;
             player.gameObject.AddComponent<NovemberRainEffect>();
         }
         
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
+            block.cdAdd -= 2f;
             NovemberRainEffect effect = player.gameObject.GetComponent<NovemberRainEffect>();
             if (effect != null)
             {
@@ -140,6 +141,7 @@ namespace JojoCards
             
             if (standVisual != null)
             {
+                CardArtManager.DestroySprites(standVisual);
                 UnityEngine.Object.Destroy(standVisual);
                 standVisual = null;
             }
@@ -284,7 +286,7 @@ namespace JojoCards
         
         /// <summary>
         /// 16 px at 100 pixels per unit is 0.16 units, about 0.11 at the bullet's 0.7 scale. Every
-        /// bullet builds three new textures.
+        /// bullet builds three new textures, which RainBullet destroys with it.
         /// </summary>
         private Sprite CreateBulletSprite()
         {

@@ -24,5 +24,10 @@ namespace JojoCards
                 UnityEngine.Object.Destroy(gameObject);
             }
         }
+
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
+        }
     }
 }

@@ -104,7 +104,7 @@ namespace JojoCards
         {
             foreach (GameObject rod in rods)
             {
-                if (rod != null) Destroy(rod);
+                if (rod != null) { CardArtManager.DestroySprites(rod); Destroy(rod); }
             }
             rods.Clear();
         }

@@ -192,6 +192,11 @@ namespace JojoCards
             return nearest;
         }
 
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
+        }
+
         private void SpawnHitVisual(Vector3 position)
         {
             GameObject hit = new GameObject("SmoothHit");
@@ -318,6 +323,11 @@ namespace JojoCards
             if (timer >= 0.4f) Destroy(gameObject);
         }
         
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
+        }
+        
         private Sprite CreateRingSprite()
         {
             int res = 64;
@@ -372,6 +382,11 @@ namespace JojoCards
             
             if (timer >= 0.2f) Destroy(gameObject);
         }
+        
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
+        }
     }
 
     /// <summary>
@@ -390,6 +405,11 @@ namespace JojoCards
             if (sr != null) sr.color = new Color(0.5f, 0.5f, 1f, 0.8f * (1f - progress));
             if (timer >= 0.3f) Destroy(gameObject);
         }
+        
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
+        }
     }
     
     /// <summary>
@@ -407,6 +427,11 @@ namespace JojoCards
             SpriteRenderer sr = GetComponent<SpriteRenderer>();
             if (sr != null) sr.color = new Color(1f, 0f, 0f, 0.7f * (1f - progress));
             if (timer >= 0.4f) Destroy(gameObject);
+        }
+        
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
     }
 }

@@ -116,7 +116,10 @@ namespace JojoCards
             if (gun != null)
                 gun.ShootPojectileAction -= OnShoot;
             if (auraVisual != null)
+            {
+                CardArtManager.DestroySprites(auraVisual);
                 Destroy(auraVisual);
+            }
         }
 
         private Sprite CreateCircleSprite()
@@ -231,6 +234,11 @@ namespace JojoCards
             // Shrinks from 0.3 to 0.1 while moving.
             transform.localScale = Vector3.one * (0.3f - 0.2f * progress);
             if (timer >= duration) Destroy(gameObject);
+        }
+
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
 
         private Sprite CreateCircleSprite()

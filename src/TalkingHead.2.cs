@@ -17,14 +17,14 @@ namespace JojoCards
 
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            // This assigns rather than adds, so any cdAdd already on this block is replaced by 8
-            // seconds.
-            block.cdAdd = 8f;
+            // Added to any cdAdd already on this block; OnRemoveCard takes it off again.
+            block.cdAdd += 8f;
             player.gameObject.AddComponent<TalkingHeadEffect>();
         }
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
+            block.cdAdd -= 8f;
             var effect = player.gameObject.GetComponent<TalkingHeadEffect>();
             // Unity's bool conversion of the component skips the destroy when none is found or it
             // is already destroyed.

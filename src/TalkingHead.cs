@@ -180,6 +180,7 @@ namespace JojoCards
             }
             if (visualObj != null)
             {
+                CardArtManager.DestroySprites(visualObj);
                 Destroy(visualObj);
             }
         }
@@ -245,6 +246,11 @@ namespace JojoCards
             }
             
             if (timer >= duration) Destroy(gameObject);
+        }
+
+        private void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
     }
 }

@@ -17,9 +17,8 @@ namespace JojoCards
 
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            // This assigns rather than adds, so any cdAdd already on this block is replaced by 8
-            // seconds.
-            block.cdAdd = 8f;
+            // Added to any cdAdd already on this block; OnRemoveCard takes it off again.
+            block.cdAdd += 8f;
             // Each call adds another instance. OnRemoveCard destroys only the first one
             // GetComponent returns.
             player.gameObject.AddComponent<TheWorldEffect>();
@@ -27,6 +26,7 @@ namespace JojoCards
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
+            block.cdAdd -= 8f;
             var effect = player.gameObject.GetComponent<TheWorldEffect>();
             // Destroying the component runs its OnDestroy, which unsubscribes from blocking and
             // releases anything still frozen.

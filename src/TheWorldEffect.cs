@@ -94,7 +94,7 @@ namespace JojoCards
             }
             frozenBullets.Clear();
 
-            if (timeStopOverlay != null) { Destroy(timeStopOverlay); timeStopOverlay = null; }
+            if (timeStopOverlay != null) { CardArtManager.DestroySprites(timeStopOverlay); Destroy(timeStopOverlay); timeStopOverlay = null; }
         }
 
         void Update()
@@ -252,6 +252,11 @@ namespace JojoCards
             }
 
             if (timer >= duration) Destroy(gameObject);
+        }
+
+        void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
     }
 }

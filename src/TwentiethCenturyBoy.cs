@@ -17,12 +17,13 @@ namespace JojoCards
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
             // Matches the "+5s" Block Cooldown line in GetStats.
-            block.cdAdd = 5f;
+            block.cdAdd += 5f;
             player.gameObject.AddComponent<TwentiethCenturyBoyEffect>();
         }
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
+            block.cdAdd -= 5f;
             var effect = player.gameObject.GetComponent<TwentiethCenturyBoyEffect>();
             // Destroying the effect ends a hardening in progress in its OnDestroy.
             if (effect) Object.Destroy(effect);
@@ -104,6 +105,7 @@ namespace JojoCards
             player.data.weaponHandler.gun.attackSpeed = savedAttackSpeed;
             if (auraVisual != null)
             {
+                CardArtManager.DestroySprites(auraVisual);
                 Destroy(auraVisual);
                 auraVisual = null;
             }

@@ -20,8 +20,8 @@ namespace JojoCards
         }
 
         /// <summary>
-        /// Destroying the effect removes its aura through OnDestroy. The bool check tolerates a
-        /// player without the component.
+        /// Destroying the effect removes its aura and takes back its health and damage through
+        /// OnDestroy. The bool check tolerates a player without the component.
         /// </summary>
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {

@@ -129,7 +129,16 @@ namespace JojoCards
 
         void OnDestroy()
         {
-            if (auraVisual != null) Destroy(auraVisual);
+            if (auraVisual != null)
+            {
+                CardArtManager.DestroySprites(auraVisual);
+                Destroy(auraVisual);
+            }
+            if (player == null) return;
+            // Takes back what Start gave; health above the old maximum comes down to it.
+            player.data.MaxHealth -= 1000f;
+            player.data.health = Mathf.Min(player.data.health, player.data.MaxHealth);
+            player.data.weaponHandler.gun.damage /= 1.8f;
         }
 
         private Sprite CreateCircleSprite()
@@ -220,6 +229,11 @@ namespace JojoCards
             }
 
             if (timer >= duration) Destroy(gameObject);
+        }
+
+        void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
     }
 }

@@ -180,7 +180,7 @@ namespace JojoCards
         {
             // The aura is a child of the player, so it would outlive this component unless it is
             // destroyed here.
-            if (auraVisual != null) Destroy(auraVisual);
+            if (auraVisual != null) { CardArtManager.DestroySprites(auraVisual); Destroy(auraVisual); }
         }
 
         private Sprite CreateCircleSprite()
@@ -266,6 +266,11 @@ namespace JojoCards
             if (timer >= duration + 0.1f)
                 Destroy(gameObject);
         }
+
+        void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
+        }
     }
 
     // Spark burst effect
@@ -305,6 +310,11 @@ namespace JojoCards
             
             if (timer >= duration)
                 Destroy(gameObject);
+        }
+
+        void OnDestroy()
+        {
+            CardArtManager.DestroySprites(gameObject);
         }
     }
 }

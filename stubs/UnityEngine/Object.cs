@@ -87,18 +87,18 @@ namespace UnityEngine
         /// <summary>This object first, then its active children, depth first.</summary>
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
 
-        public T[] GetComponentsInChildren<T>()
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var found = new List<T>();
-            Collect(transform, found);
+            Collect(transform, found, includeInactive);
             return found.ToArray();
         }
 
-        private static void Collect<T>(Transform t, List<T> found)
+        private static void Collect<T>(Transform t, List<T> found, bool includeInactive)
         {
-            if (!t.gameObject.activeInHierarchy) return;
+            if (!includeInactive && !t.gameObject.activeInHierarchy) return;
             found.AddRange(t.gameObject.components.OfType<T>());
-            foreach (Transform child in t.children) Collect(child, found);
+            foreach (Transform child in t.children) Collect(child, found, includeInactive);
         }
     }
 
@@ -115,7 +115,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
-        public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
     }
 
     public class Behaviour : Component

@@ -10,7 +10,7 @@ namespace UnityEngine
         public static Shader Find(string name) => new Shader { name = name };
     }
 
-    public class Material
+    public class Material : Object
     {
         public Shader shader;
 

@@ -222,5 +222,15 @@ namespace JojoCards.Tests
             Assert.True(Block(one));
             Assert.Equal(2, Roots("PurpleHazeCloud").Length);
         }
+
+        [Fact]
+        public void BlockCooldownAddsToOtherCardsAndGoesWithTheCard()
+        {
+            Pick(one, "Mandom");
+            Pick(one, "Purple Haze");
+            Assert.Equal(9f, one.data.block.cdAdd, 3);
+            Remove(one, "Purple Haze");
+            Assert.Equal(6f, one.data.block.cdAdd, 3);
+        }
     }
 }

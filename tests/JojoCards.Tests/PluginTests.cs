@@ -64,6 +64,11 @@ namespace JojoCards.Tests
             PickStart();
             Assert.Single(one.data.currentCards, c => c.CardName == "Ultimate Life Form");
             Assert.Equal(maxBefore + 1000f, one.data.MaxHealth, 3);
+
+            Remove(one, "Ultimate Life Form");
+            Assert.Equal(maxBefore, one.data.MaxHealth, 3);
+            Assert.Equal(maxBefore, one.data.health, 3);
+            Assert.Equal(damageBefore, one.data.weaponHandler.gun.damage, 3);
         }
 
         [Fact]

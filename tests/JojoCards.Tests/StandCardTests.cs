@@ -253,6 +253,7 @@ namespace JojoCards.Tests
             Assert.False(Shoot(one));
 
             Wait(1.5f); // drops start 15 up and fall 18 a second
+            Sprite[] drawn = Roots("RainBullet")[0].GetComponentsInChildren<SpriteRenderer>().Select(r => r.sprite).ToArray();
             float taken = 100f - two.data.health;
             Assert.True(taken >= 12f);
             Assert.Equal(0f, taken % 12f, 3);
@@ -268,6 +269,9 @@ namespace JojoCards.Tests
             Assert.True(Shoot(one));
             Wait(3.1f); // the last drops end
             Assert.Empty(Roots("RainBullet"));
+            // A drop's sprites and textures go with it.
+            Assert.Equal(3, drawn.Length);
+            Assert.All(drawn, s => Assert.True(s == null && s.texture == null));
         }
 
         [Fact]
@@ -276,10 +280,12 @@ namespace JojoCards.Tests
             Pick(one, "November Rain");
             Assert.True(Block(one));
             Wait(0.5f);
+            Sprite art = CardArtManager.NovemberRainSprite;
 
             Remove(one, "November Rain");
             Assert.Equal(0.3f, OneGun.attackSpeed, 3);
             Assert.Null(one.transform.Find("NovRainStand"));
+            Assert.True(art != null); // the shipped art outlives the stand
             Assert.True(Shoot(one));
             Wait(3.1f);
             Assert.Empty(Roots("RainBullet"));

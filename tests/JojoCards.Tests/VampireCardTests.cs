@@ -53,6 +53,7 @@ namespace JojoCards.Tests
         {
             Pick(one, "Killer Queen");
             Assert.Equal(0.8f, one.data.weaponHandler.gun.damage, 3);
+            Assert.Equal(0.25f, one.data.block.cdAdd, 3);
             Pick(two, "Stone Mask"); // 170 health, so two lives through the blast
             At(two, -3f, 1f);
             Aim(one, 1f, -1f); // into the ground at about (-3.8, -0.2), 1.4 from two
@@ -192,8 +193,8 @@ namespace JojoCards.Tests
 
             Engine.Step();
             Assert.Equal(2.2f, bubble.transform.localScale.x, 3);
-            // 0.1 * (1 + size 2), times 2.2.
-            Assert.Equal(0.66f, bubble.GetComponent<CircleCollider2D>().radius, 3);
+            // 0.1 * (1 + size 2); the 2.2 scale of its transform makes it 0.66 in the world.
+            Assert.Equal(0.3f, bubble.GetComponent<CircleCollider2D>().radius, 3);
             Assert.Equal(new Color(0.2f, 0.5f, 1f, 0.8f), bubble.GetComponent<SpriteRenderer>().color);
         }
 
