@@ -4,7 +4,7 @@ using Xunit;
 
 namespace JojoCards.Tests
 {
-    /// <summary>Job 20: Hierophant Green.</summary>
+    /// <summary>Hierophant Green.</summary>
     public class HierophantGreenTests : GameTest
     {
         /// <summary>Player one fires along (dx, dy) from (x, y) and lets the shot end.</summary>
@@ -103,7 +103,7 @@ namespace JojoCards.Tests
         }
     }
 
-    /// <summary>Job 21: Wonder of U.</summary>
+    /// <summary>Wonder of U.</summary>
     public class WonderOfUTests : GameTest
     {
         [Fact]
@@ -144,7 +144,7 @@ namespace JojoCards.Tests
         }
     }
 
-    /// <summary>Job 22: Fun Fun Fun.</summary>
+    /// <summary>Fun Fun Fun.</summary>
     public class FunFunFunTests : GameTest
     {
         [Fact]
@@ -216,7 +216,7 @@ namespace JojoCards.Tests
         }
     }
 
-    /// <summary>Job 23: Talking Head.</summary>
+    /// <summary>Talking Head.</summary>
     public class TalkingHeadTests : GameTest
     {
         [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace JojoCards.Tests
 {
-    /// <summary>Job 24: Green Green Grass Of Home.</summary>
+    /// <summary>Green Green Grass Of Home.</summary>
     public class GreenGreenGrassOfHomeTests : GameTest
     {
         [Fact]
@@ -62,7 +62,7 @@ namespace JojoCards.Tests
         }
     }
 
-    /// <summary>Job 25: Mandom.</summary>
+    /// <summary>Mandom.</summary>
     public class MandomTests : GameTest
     {
         [Fact]
@@ -146,7 +146,7 @@ namespace JojoCards.Tests
         }
     }
 
-    /// <summary>Job 27: Purple Haze.</summary>
+    /// <summary>Purple Haze.</summary>
     public class PurpleHazeTests : GameTest
     {
         [Fact]

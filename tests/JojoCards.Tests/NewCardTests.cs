@@ -4,7 +4,7 @@ using Xunit;
 
 namespace JojoCards.Tests
 {
-    /// <summary>Job 5: the art that CardArtManager loads from the files beside the plugin.</summary>
+    /// <summary>The art that CardArtManager loads from the files beside the plugin.</summary>
     public class CardArtTests : GameTest
     {
         [Fact]
@@ -23,7 +23,7 @@ namespace JojoCards.Tests
         }
     }
 
-    /// <summary>Job 6: Echoes ACT1's sound bombs.</summary>
+    /// <summary>Echoes ACT1's sound bombs.</summary>
     public class EchoesAct1Tests : GameTest
     {
         [Fact]
@@ -82,7 +82,7 @@ namespace JojoCards.Tests
         }
     }
 
-    /// <summary>Job 12: Clacker Boomerang.</summary>
+    /// <summary>Clacker Boomerang.</summary>
     public class ClackerBoomerangTests : GameTest
     {
         [Fact]
@@ -111,7 +111,7 @@ namespace JojoCards.Tests
         }
     }
 
-    /// <summary>Job 19: Smooth Operators.</summary>
+    /// <summary>Smooth Operators.</summary>
     public class SmoothOperatorsTests : GameTest
     {
         [Fact]
@@ -140,7 +140,7 @@ namespace JojoCards.Tests
         }
     }
 
-    /// <summary>Job 26: 20th Century Boy.</summary>
+    /// <summary>20th Century Boy.</summary>
     public class TwentiethCenturyBoyTests : GameTest
     {
         [Fact]
@@ -178,7 +178,7 @@ namespace JojoCards.Tests
         }
     }
 
-    /// <summary>Job 28: Sky High.</summary>
+    /// <summary>Sky High.</summary>
     public class SkyHighTests : GameTest
     {
         [Fact]

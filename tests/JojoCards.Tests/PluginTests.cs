@@ -9,7 +9,7 @@ using Xunit;
 
 namespace JojoCards.Tests
 {
-    /// <summary>Jobs 1 to 4: the plugin's start, game start, pick start and removing a card.</summary>
+    /// <summary>The plugin's start, game start, pick start and removing a card.</summary>
     public class PluginTests : GameTest
     {
         [Fact]

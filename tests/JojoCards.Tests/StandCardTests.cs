@@ -6,7 +6,7 @@ using Xunit;
 
 namespace JojoCards.Tests
 {
-    /// <summary>Job 14: Gold Experience, its trees and its snakes.</summary>
+    /// <summary>Gold Experience, its trees and its snakes.</summary>
     public class GoldExperienceTests : GameTest
     {
         private static void OtherBlockTrigger(Player player) =>
@@ -110,7 +110,7 @@ namespace JojoCards.Tests
         }
     }
 
-    /// <summary>Job 16: Gold Experience Requiem.</summary>
+    /// <summary>Gold Experience Requiem.</summary>
     public class GoldExperienceRequiemTests : GameTest
     {
         public GoldExperienceRequiemTests()
@@ -151,7 +151,7 @@ namespace JojoCards.Tests
         }
     }
 
-    /// <summary>Job 17: The World.</summary>
+    /// <summary>The World.</summary>
     public class TheWorldTests : GameTest
     {
         private Gun TwoGun => two.data.weaponHandler.gun;
@@ -237,7 +237,7 @@ namespace JojoCards.Tests
         }
     }
 
-    /// <summary>Job 18: November Rain.</summary>
+    /// <summary>November Rain.</summary>
     public class NovemberRainTests : GameTest
     {
         private Gun OneGun => one.data.weaponHandler.gun;

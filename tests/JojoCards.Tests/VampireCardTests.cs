@@ -4,7 +4,7 @@ using Xunit;
 
 namespace JojoCards.Tests
 {
-    /// <summary>Jobs 7 to 11: Echoes ACT3, Killer Queen, Stone Mask, Hamon and Hamon Bubbles.</summary>
+    /// <summary>Echoes ACT3, Killer Queen, Stone Mask, Hamon and Hamon Bubbles.</summary>
     public class VampireCardTests : GameTest
     {
         [Fact]
