@@ -127,21 +127,21 @@ namespace JojoCards
                 // skipped; the nearest remaining hit wins.
                 if (hit.collider == null || hit.collider.isTrigger) continue;
                 
-                bool isPlayer = false;
+                bool isPlayerOrTree = false;
                 foreach (Player p in PlayerManager.instance.players)
                 {
                     if (hit.collider.transform.root == p.transform || hit.collider.gameObject == p.gameObject)
                     {
-                        isPlayer = true;
+                        isPlayerOrTree = true;
                         break;
                     }
                 }
                 
                 // Depends on the name given in SpawnTree; both must stay the same.
                 if (hit.collider.gameObject.name == "GETree" || hit.collider.transform.root.name == "GETree")
-                    isPlayer = true;
+                    isPlayerOrTree = true;
                 
-                if (!isPlayer && hit.distance < closest)
+                if (!isPlayerOrTree && hit.distance < closest)
                 {
                     closest = hit.distance;
                     groundPos = hit.point;

@@ -146,11 +146,11 @@ namespace JojoCards
             bgObj.transform.SetParent(announceObj.transform);
             bgObj.transform.localPosition = Vector3.zero;
             bgObj.transform.localScale = new Vector3(6f, 0.8f, 1f);
-            SpriteRenderer bgSprite = bgObj.AddComponent<SpriteRenderer>();
-            bgSprite.sprite = CreateSquareSprite();
-            bgSprite.color = new Color(0.5f, 0.4f, 0f, 0.8f);
+            SpriteRenderer bgSr = bgObj.AddComponent<SpriteRenderer>();
+            bgSr.sprite = CreateSquareSprite();
+            bgSr.color = new Color(0.5f, 0.4f, 0f, 0.8f);
             // Text at 300 always draws above this backdrop at 299.
-            bgSprite.sortingOrder = 299;
+            bgSr.sortingOrder = 299;
 
             GameObject textObj = new GameObject("Text");
             textObj.transform.SetParent(announceObj.transform);

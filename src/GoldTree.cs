@@ -33,10 +33,10 @@ namespace JojoCards
 
             treeSprite = treeVisual.AddComponent<SpriteRenderer>();
             treeSprite.sortingOrder = 5;
-            Sprite artTex = CardArtManager.TreeSprite;
-            if (artTex != null)
+            Sprite artSprite = CardArtManager.TreeSprite;
+            if (artSprite != null)
             {
-                treeSprite.sprite = artTex;
+                treeSprite.sprite = artSprite;
                 treeSprite.color = Color.white;
             }
             else
