@@ -364,10 +364,9 @@ namespace JojoCards
                 ownerRb.gravityScale = 0f;
             }
             
-            Vector2 direction = GetKeyboardInput();
             // The direction is written in Update, LateUpdate and FixedUpdate, so every pass ends
             // with the controller's input.
-            controlledEnemy.data.input.direction = direction;
+            controlledEnemy.data.input.direction = GetKeyboardInput();
             
             if (standVisual != null)
             {
@@ -418,8 +417,7 @@ namespace JojoCards
             
             if (controlledEnemy != null)
             {
-                Vector2 direction = GetKeyboardInput();
-                controlledEnemy.data.input.direction = direction;
+                controlledEnemy.data.input.direction = GetKeyboardInput();
             }
         }
 
@@ -436,8 +434,7 @@ namespace JojoCards
             
             if (controlledEnemy != null)
             {
-                Vector2 direction = GetKeyboardInput();
-                controlledEnemy.data.input.direction = direction;
+                controlledEnemy.data.input.direction = GetKeyboardInput();
             }
         }
 
