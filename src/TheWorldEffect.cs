@@ -186,10 +186,10 @@ namespace JojoCards
             bgSr.color = new Color(0.4f, 0.35f, 0f, 0.8f);
             bgSr.sortingOrder = 299;
 
-            GameObject text_go = new GameObject("Text");
-            text_go.transform.SetParent(go.transform);
-            text_go.transform.localPosition = Vector3.zero;
-            var tmp = text_go.AddComponent<TMPro.TextMeshPro>();
+            GameObject textObj = new GameObject("Text");
+            textObj.transform.SetParent(go.transform);
+            textObj.transform.localPosition = Vector3.zero;
+            var tmp = textObj.AddComponent<TMPro.TextMeshPro>();
             tmp.text = text;
             tmp.fontSize = fontSize;
             tmp.alignment = TMPro.TextAlignmentOptions.Center;

@@ -90,10 +90,10 @@ namespace JojoCards
             bgSr.sortingOrder = 299;
 
             // Text
-            GameObject text_go = new GameObject("Text");
-            text_go.transform.SetParent(go.transform);
-            text_go.transform.localPosition = Vector3.zero;
-            var tmp = text_go.AddComponent<TMPro.TextMeshPro>();
+            GameObject textObj = new GameObject("Text");
+            textObj.transform.SetParent(go.transform);
+            textObj.transform.localPosition = Vector3.zero;
+            var tmp = textObj.AddComponent<TMPro.TextMeshPro>();
             tmp.text = "ULTIMATE LIFE FORM";
             tmp.fontSize = 5;
             tmp.alignment = TMPro.TextAlignmentOptions.Center;
