@@ -193,11 +193,11 @@ namespace JojoCards
             {
                 for (int x = 0; x < size; x++)
                 {
-                    float distSq = Vector2.Distance(new Vector2(x, y), new Vector2(radius, radius));
+                    float dist = Vector2.Distance(new Vector2(x, y), new Vector2(radius, radius));
                     // Alpha falls linearly from 1 at the centre to 0 at the 16 px edge. A pixel 8
                     // px from the centre gets alpha 0.5, and pixels past the radius are
                     // transparent.
-                    texture.SetPixel(x, y, distSq <= radius ? new Color(1f, 1f, 1f, 1f - (distSq / radius)) : Color.clear);
+                    texture.SetPixel(x, y, dist <= radius ? new Color(1f, 1f, 1f, 1f - (dist / radius)) : Color.clear);
                 }
             }
             
@@ -211,14 +211,14 @@ namespace JojoCards
             int size = 32;
             Texture2D texture = new Texture2D(size, size);
             float radius = size / 2f;
-            float outerRadius = radius - 3f;
+            float innerRadius = radius - 3f;
             
             for (int y = 0; y < size; y++)
             {
                 for (int x = 0; x < size; x++)
                 {
                     float dist = Vector2.Distance(new Vector2(x, y), new Vector2(radius, radius));
-                    texture.SetPixel(x, y, dist <= radius && dist >= outerRadius ? Color.white : Color.clear);
+                    texture.SetPixel(x, y, dist <= radius && dist >= innerRadius ? Color.white : Color.clear);
                 }
             }
             
