@@ -23,10 +23,9 @@ namespace JojoCards
             player.data.health = player.data.MaxHealth;
 
             // Damage boost
-            var weapon = player.data.weaponHandler;
             // This multiplies the current damage, so it compounds with modifiers already applied.
             // For example, 50 becomes 90.
-            weapon.gun.damage *= 1.8f;
+            player.data.weaponHandler.gun.damage *= 1.8f;
 
             CreateAura();
             ShowAnnouncement();
