@@ -57,7 +57,7 @@ namespace JojoCards
             markVisual.transform.SetParent(target.transform);
             markVisual.transform.localPosition = Vector3.zero;
 
-            KillerQueenMarkVisual visual = markVisual.AddComponent<KillerQueenMarkVisual>();
+            markVisual.AddComponent<KillerQueenMarkVisual>();
         }
 
         private void ClearMark()
@@ -103,7 +103,7 @@ namespace JojoCards
             GameObject explosion = new GameObject("KQExplosion");
             explosion.transform.position = position;
 
-            KillerQueenExplosionVisual visual = explosion.AddComponent<KillerQueenExplosionVisual>();
+            explosion.AddComponent<KillerQueenExplosionVisual>();
         }
 
         private void Update()

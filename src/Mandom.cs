@@ -205,7 +205,7 @@ namespace JojoCards
             }
             
             // Burst animation
-            MandomRingVisual ringVisual = visualObj.AddComponent<MandomRingVisual>();
+            visualObj.AddComponent<MandomRingVisual>();
             
             // Add sparkle particles around
             for (int i = 0; i < 8; i++)
@@ -254,7 +254,7 @@ namespace JojoCards
             tmp.sortingOrder = 300;
             
             // Add movement component
-            MandomAnnouncement announcement = announceObj.AddComponent<MandomAnnouncement>();
+            announceObj.AddComponent<MandomAnnouncement>();
         }
         
         private void OnDestroy()
