@@ -83,21 +83,21 @@ namespace JojoCards
 				bool isGreen = i % 2 == 0;
 				
 				// fade out near the bottom of particle lifetime
-				float fadeProgress = 1f - (lineOffsets[i] / (lineLength * 2f));
+				float alpha = 1f - (lineOffsets[i] / (lineLength * 2f));
 				// Alpha is 0.7 at the top of a loop and falls to 0 just before it resets.
-				fadeProgress = Mathf.Clamp01(fadeProgress) * 0.7f;
+				alpha = Mathf.Clamp01(alpha) * 0.7f;
 
 				if (isGreen)
 				{
 					// bright green pixel
-					lines[i].startColor = new Color(0f, 1f, 0.3f, fadeProgress);
-					lines[i].endColor = new Color(0f, 1f, 0.3f, fadeProgress * 0.3f);
+					lines[i].startColor = new Color(0f, 1f, 0.3f, alpha);
+					lines[i].endColor = new Color(0f, 1f, 0.3f, alpha * 0.3f);
 				}
 				else
 				{
 					// solid black pixel
-					lines[i].startColor = new Color(0f, 0f, 0f, fadeProgress);
-					lines[i].endColor = new Color(0f, 0f, 0f, fadeProgress * 0.3f);
+					lines[i].startColor = new Color(0f, 0f, 0f, alpha);
+					lines[i].endColor = new Color(0f, 0f, 0f, alpha * 0.3f);
 				}
 			}
 		}

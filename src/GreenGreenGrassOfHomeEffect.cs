@@ -92,16 +92,16 @@ namespace JojoCards
             }
             if (auraSr != null)
             {
-                // fadeAmount is 0 at range and 0.95 with an enemy on top of the owner. At 0.95
+                // intensity is 0 at range and 0.95 with an enemy on top of the owner. At 0.95
                 // that gives pulse frequency 5.8, alpha 0.1925, red 0.76 and green 0.225.
-                float fadeAmount = 1f - targetHealthPercent;
-                float pulseFrequency = 2f + (fadeAmount * 4f);
+                float intensity = 1f - targetHealthPercent;
+                float pulseFrequency = 2f + (intensity * 4f);
                 float pulse = 1.5f + Mathf.Sin(Time.time * pulseFrequency) * 0.3f;
                 auraVisual.transform.localScale = Vector3.one * pulse;
                 
-                float alpha = 0.05f + (fadeAmount * 0.15f);
-                float r = fadeAmount * 0.8f;
-                float g = 0.7f - (fadeAmount * 0.5f);
+                float alpha = 0.05f + (intensity * 0.15f);
+                float r = intensity * 0.8f;
+                float g = 0.7f - (intensity * 0.5f);
                 auraSr.color = new Color(r, g, 0.1f, alpha);
             }
         }
