@@ -168,18 +168,18 @@ namespace JojoCards
 							hasHitReturn = true;
 							// The bonus applies only to StoneMaskEffect holders that lack
 							// UltimateLifeFormEffect.
-							bool appliedReturnHamon2 = p.GetComponent<StoneMaskEffect>() != null && p.GetComponent<UltimateLifeFormEffect>() == null;
-							float strikeDamageReturn = appliedReturnHamon2 ? (damage + vampireBonusDamage) : damage;
+							bool isVampire = p.GetComponent<StoneMaskEffect>() != null && p.GetComponent<UltimateLifeFormEffect>() == null;
+							float strikeDamageReturn = isVampire ? (damage + vampireBonusDamage) : damage;
 							// The damage amount is carried as the length of the vector.
 							p.data.healthHandler.CallTakeDamage(strikeDamageReturn * Vector2.up, transform.position, null, null, true);
 
-							float strikeForceReturn = appliedReturnHamon2 ? 5000f : 3000f;
+							float strikeForceReturn = isVampire ? 5000f : 3000f;
 							// Return knockback pushes away from the ball's position, not along its
 							// travel direction.
-							Vector2 hook2 = (p.transform.position - transform.position).normalized;
-							p.data.healthHandler.CallTakeForce(hook2 * strikeForceReturn, ForceMode2D.Impulse, false, true);
+							Vector2 knockbackDirection = (p.transform.position - transform.position).normalized;
+							p.data.healthHandler.CallTakeForce(knockbackDirection * strikeForceReturn, ForceMode2D.Impulse, false, true);
 
-							if (appliedReturnHamon2)
+							if (isVampire)
 							{
 								SpawnHamonBurstVisual(p.transform.position);
 							}
@@ -205,15 +205,15 @@ namespace JojoCards
 						if (Vector2.Distance(transform.position, p.transform.position) < 1.2f)
 						{
 							hasHitOutgoing = true;
-							bool appliedReturnHamon3 = p.GetComponent<StoneMaskEffect>() != null && p.GetComponent<UltimateLifeFormEffect>() == null;
-							float strikeDamageReturn2 = appliedReturnHamon3 ? (damage + vampireBonusDamage) : damage;
-							p.data.healthHandler.CallTakeDamage(strikeDamageReturn2 * Vector2.up, transform.position, null, null, true);
+							bool isVampire = p.GetComponent<StoneMaskEffect>() != null && p.GetComponent<UltimateLifeFormEffect>() == null;
+							float strikeDamageOutgoing = isVampire ? (damage + vampireBonusDamage) : damage;
+							p.data.healthHandler.CallTakeDamage(strikeDamageOutgoing * Vector2.up, transform.position, null, null, true);
 
-							float strikeForceReturn2 = appliedReturnHamon3 ? 5000f : 3000f;
+							float strikeForceOutgoing = isVampire ? 5000f : 3000f;
 							// Outgoing knockback follows the throw direction.
-							p.data.healthHandler.CallTakeForce(direction * strikeForceReturn2, ForceMode2D.Impulse, false, true);
+							p.data.healthHandler.CallTakeForce(direction * strikeForceOutgoing, ForceMode2D.Impulse, false, true);
 
-							if (appliedReturnHamon3)
+							if (isVampire)
 							{
 								SpawnHamonBurstVisual(p.transform.position);
 							}
