@@ -288,10 +288,10 @@ namespace JojoCards
             {
                 // The 2π/6 spacing assumes the six children SpawnSparks creates, 60° apart.
                 float angle = (float)i * Mathf.PI * 2f / 6f + progress * 4f;
-                float speed = progress * 1.5f;
+                float dist = progress * 1.5f;
                 child.localPosition = new Vector3(
-                    Mathf.Cos(angle) * speed,
-                    Mathf.Sin(angle) * speed,
+                    Mathf.Cos(angle) * dist,
+                    Mathf.Sin(angle) * dist,
                     0
                 );
 
