@@ -140,12 +140,12 @@ namespace JojoCards
             timer += Time.deltaTime;
 
             Vector3 center = transform.position;
-            float baseH = 0.5f;
-            float baseV = 0.9f;
+            float baseHalfW = 0.5f;
+            float baseHalfH = 0.9f;
             float stretch = Mathf.Sin(timer * 3f) * 0.05f;
             // The same offset is added to both halves, so the box is about 1.0 by 1.8 units, ±0.1.
-            float halfW = baseH + stretch;
-            float halfH = baseV + stretch;
+            float halfW = baseHalfW + stretch;
+            float halfH = baseHalfH + stretch;
 
             outlineRenderer.SetPosition(0, center + new Vector3(-halfW, -halfH, 0));
             outlineRenderer.SetPosition(1, center + new Vector3(-halfW, halfH, 0));
@@ -181,8 +181,8 @@ namespace JojoCards
             float glowPulse = 0.8f + Mathf.Sin(timer * 3f) * 0.2f;
             skullGlowSprite.transform.localScale = Vector3.one * glowPulse;
 
-            float skullAlpha = 0.15f + Mathf.Sin(timer * 5f) * 0.07f;
-            skullGlowSprite.color = new Color(1f, 0f, 0.5f, skullAlpha);
+            float glowAlpha = 0.15f + Mathf.Sin(timer * 5f) * 0.07f;
+            skullGlowSprite.color = new Color(1f, 0f, 0.5f, glowAlpha);
 
             for (int i = 0; i < smokeParticles.Count; i++)
             {
