@@ -287,7 +287,7 @@ namespace JojoCards
             foreach (Transform child in transform)
             {
                 // The 2π/6 spacing assumes the six children SpawnSparks creates, 60° apart.
-                float angle = (float)i * Mathf.PI * 2f / 6f + progress * 4f;
+                float angle = i * Mathf.PI * 2f / 6f + progress * 4f;
                 float dist = progress * 1.5f;
                 child.localPosition = new Vector3(
                     Mathf.Cos(angle) * dist,

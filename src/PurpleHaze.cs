@@ -247,7 +247,6 @@ namespace JojoCards
             int size = 32;
             Texture2D tex = new Texture2D(size, size);
             float c = size / 2f;
-            float r = size / 2f;
             for (int y = 0; y < size; y++)
             {
                 for (int x = 0; x < size; x++)
